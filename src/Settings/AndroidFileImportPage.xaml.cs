@@ -66,9 +66,8 @@ namespace CarScannerXamarinForms.Settings
                 return;
             }
 
-            // PermissionRequested is never set in this file, so this branch runs only if something
-            // else sets it. The settings prompt is shown only when the runtime dialog can no
-            // longer be offered.
+            // Only after a request was made from this page: the settings prompt is shown only when
+            // the runtime dialog can no longer be offered.
             if (PermissionRequested && !MainActivity.Instance.CanRequestStoragePermission())
             {
                 await RequestPermissionUsingSettings();
@@ -160,6 +159,7 @@ namespace CarScannerXamarinForms.Settings
                 {
                     // The request is asynchronous and this method still returns false afterwards.
                     // The result is picked up on a later Appearing through CheckStoragePermision.
+                    PermissionRequested = true;
                     MainActivity.Instance.RequestStoragePermission();
                 }
                 else

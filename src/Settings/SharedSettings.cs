@@ -1,0 +1,41 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using CarScannerXamarinForms.Settings.Storage;
+
+namespace CarScannerXamarinForms.Settings
+{
+    /// <summary>
+    /// The app's settings, saved in its folder whenever one of them changes.
+    /// </summary>
+    public class SharedSettings : INotifyPropertyChanged
+    {
+        const string FileName = "SharedSettings.json";
+
+        static readonly Lazy<SharedSettings> current = new Lazy<SharedSettings>(() =>
+        {
+            var settings = new SharedSettings { loading = true };
+            JsonFileStorage.Load(FileName, settings);
+            settings.loading = false;
+            return settings;
+        });
+
+        public static SharedSettings Current => current.Value;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        bool loading;
+
+        void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            field = value;
+            if (loading)
+                return;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            JsonFileStorage.Save(FileName, this);
+        }
+
+        bool _FirstConnectionAttempted;
+        public bool FirstConnectionAttempted { get => _FirstConnectionAttempted; set => Set(ref _FirstConnectionAttempted, value); }
+    }
+}
