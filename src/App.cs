@@ -8,6 +8,8 @@ namespace CarScannerXamarinForms
     {
         public static App Instance { get; private set; }
 
+        public static OBD2.OBDDataReader OBDReader { get; } = new OBD2.OBDDataReader();
+
         public App()
         {
             Instance = this;

@@ -35,7 +35,24 @@ namespace CarScannerXamarinForms.Settings
             JsonFileStorage.Save(FileName, this);
         }
 
+        public enum PIDSortingModes
+        {
+            None,
+            Id,
+            NameAsc,
+            NameDesc
+        }
+
         bool _FirstConnectionAttempted;
         public bool FirstConnectionAttempted { get => _FirstConnectionAttempted; set => Set(ref _FirstConnectionAttempted, value); }
+
+        PIDSortingModes _PIDSortingMode;
+        public PIDSortingModes PIDSortingMode { get => _PIDSortingMode; set => Set(ref _PIDSortingMode, value); }
+
+        /// <summary>
+        /// The file name of the profile in use; empty for the built-in generic profile.
+        /// </summary>
+        string _CustomPIDProfile = "";
+        public string CustomPIDProfile { get => _CustomPIDProfile; set => Set(ref _CustomPIDProfile, value); }
     }
 }
