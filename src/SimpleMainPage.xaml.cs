@@ -1,3 +1,6 @@
+using System;
+using CarScannerXamarinForms.InApp;
+using CarScannerXamarinForms.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -12,6 +15,25 @@ namespace CarScannerXamarinForms
         {
             InitializeComponent();
             Instance = this;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            UpdateMainButtons();
+        }
+
+        /// <summary>
+        /// The Buy button shows only while the ads product is not purchased.
+        /// </summary>
+        public void UpdateMainButtons()
+        {
+            btnBuy.IsVisible = !SharedSettings.Current.AdsProductPurchased;
+        }
+
+        void btnBuy_Clicked(object sender, EventArgs e)
+        {
+            Navigation.PushAsync(InAppManager.GetInAppPage());
         }
     }
 }

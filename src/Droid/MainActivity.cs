@@ -2,6 +2,8 @@ using System.Linq;
 using Android;
 using Android.Content.PM;
 using Android.OS;
+using CarScannerXamarinForms.Droid.PlatformAdapters;
+using CarScannerXamarinForms.PlatformAdapters;
 using Xamarin.Forms;
 
 namespace CarScannerXamarinForms.Droid
@@ -22,6 +24,7 @@ namespace CarScannerXamarinForms.Droid
             base.OnCreate(savedInstanceState);
 
             Forms.Init(this, savedInstanceState);
+            DependencyService.Register<IPlatformCommonService, PlatformCommonServiceImplementationDroid>();
             LoadApplication(new App());
         }
 

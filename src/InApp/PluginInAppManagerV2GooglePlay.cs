@@ -6,8 +6,6 @@ using CarScannerXamarinForms.Settings;
 using CarScannerXamarinForms.Settings.Storage;
 using Newtonsoft.Json;
 using Plugin.InAppBilling;
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +15,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 
 namespace CarScannerXamarinForms.InApp
 {
@@ -43,7 +40,7 @@ namespace CarScannerXamarinForms.InApp
 
         IInAppBilling billing = CrossInAppBilling.Current;
 
-        static string[] purchaseIds = new string[] { "telmetra.carscanner.pro1", "telmetra.carscanner.pro2", "telmetra.carscanner.pro3" };
+        internal static string[] purchaseIds = new string[] { "telmetra.carscanner.pro1", "telmetra.carscanner.pro2", "telmetra.carscanner.pro3" };
 
         public event ProductsReceivedEvent OnProductsReceived;
         public event EventHandler<string> Error;

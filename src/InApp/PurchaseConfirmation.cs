@@ -1,10 +1,7 @@
 using System;
 using Android.App;
 using Android.Content;
-using Android.Gms.Common;
-using Android.Runtime;
 using Java.Lang;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Plugin.InAppBilling;
 using static CarScannerXamarinForms.App;
 

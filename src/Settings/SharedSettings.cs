@@ -54,5 +54,38 @@ namespace CarScannerXamarinForms.Settings
         /// </summary>
         string _CustomPIDProfile = "";
         public string CustomPIDProfile { get => _CustomPIDProfile; set => Set(ref _CustomPIDProfile, value); }
+
+        bool _AdsProductPurchased;
+        public bool AdsProductPurchased { get => _AdsProductPurchased; set => Set(ref _AdsProductPurchased, value); }
+
+        DateTime _LicenseFinishDate = DateTime.MinValue;
+        public DateTime LicenseFinishDate { get => _LicenseFinishDate; set => Set(ref _LicenseFinishDate, value); }
+
+        string _PurchaseOrderId = "";
+        public string PurchaseOrderId { get => _PurchaseOrderId; set => Set(ref _PurchaseOrderId, value); }
+
+        string _PurchaseProductId = "";
+        public string PurchaseProductId { get => _PurchaseProductId; set => Set(ref _PurchaseProductId, value); }
+
+        string _PurchaseToken = "";
+        public string PurchaseToken { get => _PurchaseToken; set => Set(ref _PurchaseToken, value); }
+
+        bool _WhitelistDeviceActivated;
+        public bool WhitelistDeviceActivated { get => _WhitelistDeviceActivated; set => Set(ref _WhitelistDeviceActivated, value); }
+
+        /// <summary>
+        /// When the licence was last checked with the servers, in ticks.
+        /// </summary>
+        long _LastTimeLicenceChecked;
+        public long LastTimeLicenceChecked { get => _LastTimeLicenceChecked; set => Set(ref _LastTimeLicenceChecked, value); }
+
+        TimeSpan _LicenseCheckPeriod = TimeSpan.FromDays(1);
+        public TimeSpan LicenseCheckPeriod { get => _LicenseCheckPeriod; set => Set(ref _LicenseCheckPeriod, value); }
+
+        bool _PurchaseDebug;
+        public bool PurchaseDebug { get => _PurchaseDebug; set => Set(ref _PurchaseDebug, value); }
+
+        bool _ShowExperimental;
+        public bool ShowExperimental { get => _ShowExperimental; set => Set(ref _ShowExperimental, value); }
     }
 }

@@ -55,6 +55,26 @@ namespace Android.OS
         public override string ToString() => string.Join(", ", values.Select(x => x.Key + "=" + x.Value));
     }
 
+    public enum BuildVersionCodes
+    {
+    }
+
+    public static class Build
+    {
+        /// <summary>This machine's name.</summary>
+        public static string Serial => System.Environment.MachineName;
+
+        public static class VERSION
+        {
+            /// <summary>The API level the app targets, from its manifest.</summary>
+            public static BuildVersionCodes SdkInt => (BuildVersionCodes)AndroidManifest.TargetSdkVersion;
+        }
+    }
+
+    public interface IBinder
+    {
+    }
+
     public static class Environment
     {
         /// <summary>ANDROID_EXTERNAL_STORAGE, else a folder "sdcard" in the temp folder, created on first use.</summary>
@@ -92,6 +112,18 @@ namespace Android.Provider
     public static class Settings
     {
         public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
+
+        public static class Secure
+        {
+            public const string AndroidId = "android_id";
+
+            /// <summary>The Android ID is the first 16 digits of this machine's /etc/machine-id.</summary>
+            public static string GetString(Content.ContentResolver resolver, string name)
+            {
+                string id = File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : "";
+                return name == AndroidId ? id.Substring(0, Math.Min(16, id.Length)) : null;
+            }
+        }
     }
 }
 
@@ -113,9 +145,22 @@ namespace Android.Content
         public override string ToString() => $"Intent {{ act={action} dat={data} }}";
     }
 
+    public class ContentResolver
+    {
+    }
+
     public class Context
     {
+        public const string InputMethodService = "input_method";
+
         public string PackageName => AndroidManifest.Package;
+
+        public PM.PackageManager PackageManager { get; } = new PM.PackageManager();
+
+        public ContentResolver ContentResolver { get; } = new ContentResolver();
+
+        public object GetSystemService(string name) =>
+            name == InputMethodService ? new Views.InputMethods.InputMethodManager() : null;
 
         /// <summary>Prints the intent: this host has no other activities to open.</summary>
         public void StartActivity(Intent intent) => Console.WriteLine("[Android] StartActivity: " + intent);
@@ -124,10 +169,67 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
+    public class PackageInfo
+    {
+        public string VersionName { get; set; }
+
+        public int VersionCode { get; set; }
+    }
+
+    /// <summary>Knows this app's package only, from its manifest.</summary>
+    public class PackageManager
+    {
+        public class PackageInfoFlags
+        {
+            public static PackageInfoFlags Of(long value) => new PackageInfoFlags();
+        }
+
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => GetPackageInfo(packageName, 0);
+
+        public PackageInfo GetPackageInfo(string packageName, int flags) =>
+            new PackageInfo { VersionName = AndroidManifest.VersionName, VersionCode = AndroidManifest.VersionCode };
+    }
+
     public enum Permission
     {
         Denied = -1,
         Granted = 0
+    }
+}
+
+namespace Android.Views
+{
+    public enum WindowManagerFlags
+    {
+        Fullscreen = 1024
+    }
+
+    public class View
+    {
+        public OS.IBinder WindowToken => null;
+
+        public void ClearFocus()
+        {
+        }
+    }
+
+    public class Window
+    {
+        public View DecorView { get; } = new View();
+    }
+}
+
+namespace Android.Views.InputMethods
+{
+    public enum HideSoftInputFlags
+    {
+        None = 0
+    }
+
+    /// <summary>No soft keyboard is ever shown here, so there is none to hide.</summary>
+    public class InputMethodManager
+    {
+        public bool HideSoftInputFromWindow(OS.IBinder windowToken, HideSoftInputFlags flags) => false;
     }
 }
 
@@ -137,10 +239,22 @@ namespace Android.App
     using Android.Content.PM;
     using Android.OS;
 
+    public class Application : Context
+    {
+        public static Context Context { get; } = new Application();
+    }
+
     public class Activity : Context
     {
         readonly HashSet<string> granted = new HashSet<string>();
         readonly Dictionary<string, int> denials = new Dictionary<string, int>();
+
+        public Views.Window Window { get; } = new Views.Window();
+
+        /// <summary>No view has the focus: nothing is drawn here.</summary>
+        public Views.View CurrentFocus => null;
+
+        public void FinishAndRemoveTask() => Console.WriteLine("[Android] FinishAndRemoveTask");
 
         /// <summary>Runs OnCreate, as Android does when it starts the activity.</summary>
         public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
@@ -193,6 +307,35 @@ namespace Android.App
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
         }
+    }
+}
+
+namespace Java.Lang
+{
+    public static class JavaSystem
+    {
+        public static void Exit(int status) => System.Environment.Exit(status);
+    }
+}
+
+namespace Java.Util
+{
+    /// <summary>Holds the day of the month: C# lets no member of Date be named Date.</summary>
+    public abstract class DateBase
+    {
+        protected readonly DateTime now = DateTime.Now;
+
+        public int Date => now.Day;
+    }
+
+    /// <summary>The clock's local time, in java.util.Date's terms (years from 1900, months from 0).</summary>
+    public class Date : DateBase
+    {
+        public int Year => now.Year - 1900;
+        public int Month => now.Month - 1;
+        public int Hours => now.Hour;
+        public int Minutes => now.Minute;
+        public int Seconds => now.Second;
     }
 }
 
