@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Gms.Ads;
-using Android.Runtime;
 using CarScannerXamarinForms;
 using CarScannerXamarinForms.Droid;
 using Xamarin.Forms;

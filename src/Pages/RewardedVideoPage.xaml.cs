@@ -14,6 +14,11 @@ namespace CarScannerXamarinForms.Pages
         /// any one page.
         /// </summary>
         public static CarScannerXamarinForms.Common.IRewardedAd RewardedAd = CarScannerXamarinForms.Droid.MainActivity.Instance;
+
+        /// <summary>
+        /// The page whose handlers are attached to the shared instance.
+        /// </summary>
+        static RewardedVideoPage subscribedPage;
     
         public RewardedVideoPage()
         {
@@ -23,17 +28,19 @@ namespace CarScannerXamarinForms.Pages
             // The show-ad button's IsEnabled binds to IsLoaded on this object, so the button turns
             // on only once an ad has loaded.
             this.BindingContext = RewardedAd;
-            // Detaching every handler before attaching it again keeps each one subscribed exactly
-            // once on the shared instance, even when this page is constructed several times.
-            // Without it, a single reward would run the trial-extension handler once per page
-            // built.
-            RewardedAd.Rewarded -= RewardedAd_Rewarded;
-            RewardedAd.RewardedVideoAdClosed -= RewardedAd_RewardedVideoAdClosed;
-            RewardedAd.RewardedVideoAdFailedToLoad -= RewardedAd_RewardedVideoAdFailedToLoad;
-            RewardedAd.RewardedVideoAdLeftApplication -= RewardedAd_RewardedVideoAdLeftApplication;
-            RewardedAd.RewardedVideoAdLoaded -= RewardedAd_RewardedVideoAdLoaded;
-            RewardedAd.RewardedVideoAdOpened -= RewardedAd_RewardedVideoAdOpened;
-            RewardedAd.PropertyChanged -= RewardedAd_PropertyChanged;
+            // Detaching the handlers of the page built before this one, then attaching this page's,
+            // keeps one set subscribed on the shared instance, however often the page is
+            // constructed. Without it, a single reward would run the trial-extension handler once
+            // per page built.
+            var previous = subscribedPage ?? this;
+            subscribedPage = this;
+            RewardedAd.Rewarded -= previous.RewardedAd_Rewarded;
+            RewardedAd.RewardedVideoAdClosed -= previous.RewardedAd_RewardedVideoAdClosed;
+            RewardedAd.RewardedVideoAdFailedToLoad -= previous.RewardedAd_RewardedVideoAdFailedToLoad;
+            RewardedAd.RewardedVideoAdLeftApplication -= previous.RewardedAd_RewardedVideoAdLeftApplication;
+            RewardedAd.RewardedVideoAdLoaded -= previous.RewardedAd_RewardedVideoAdLoaded;
+            RewardedAd.RewardedVideoAdOpened -= previous.RewardedAd_RewardedVideoAdOpened;
+            RewardedAd.PropertyChanged -= previous.RewardedAd_PropertyChanged;
             RewardedAd.Rewarded += RewardedAd_Rewarded;
             RewardedAd.RewardedVideoAdClosed += RewardedAd_RewardedVideoAdClosed;
             RewardedAd.RewardedVideoAdFailedToLoad += RewardedAd_RewardedVideoAdFailedToLoad;

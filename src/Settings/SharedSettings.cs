@@ -85,6 +85,21 @@ namespace CarScannerXamarinForms.Settings
         bool _PurchaseDebug;
         public bool PurchaseDebug { get => _PurchaseDebug; set => Set(ref _PurchaseDebug, value); }
 
+        bool _GDPR_ShowPersonalyzed;
+        public bool GDPR_ShowPersonalyzed { get => _GDPR_ShowPersonalyzed; set => Set(ref _GDPR_ShowPersonalyzed, value); }
+
+        /// <summary>
+        /// Good connections counted in the free period; past 15 the trial is over.
+        /// </summary>
+        int _FreePeriodGoodConnections;
+        public int FreePeriodGoodConnections { get => _FreePeriodGoodConnections; set => Set(ref _FreePeriodGoodConnections, value); }
+
+        int _TrialExtentions;
+        public int TrialExtentions { get => _TrialExtentions; set => Set(ref _TrialExtentions, value); }
+
+        bool _ShowWhenTrialExpires = true;
+        public bool ShowWhenTrialExpires { get => _ShowWhenTrialExpires; set => Set(ref _ShowWhenTrialExpires, value); }
+
         bool _ShowExperimental;
         public bool ShowExperimental { get => _ShowExperimental; set => Set(ref _ShowExperimental, value); }
     }

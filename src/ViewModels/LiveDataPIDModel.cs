@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using CarScannerXamarinForms.OBD2;
 using CarScannerXamarinForms.OBD2.PIDS;
+using CarScannerXamarinForms.Settings;
 using Newtonsoft.Json;
 
 namespace CarScannerXamarinForms.ViewModels
@@ -14,6 +15,8 @@ namespace CarScannerXamarinForms.ViewModels
     public class LiveDataPIDModel : INotifyPropertyChanged
     {
         static readonly List<PID> StandardPIDs = ReadStandardPIDs();
+
+        static readonly List<System.WeakReference<LiveDataPIDModel>> Models = new List<System.WeakReference<LiveDataPIDModel>>();
 
         /// <summary>
         /// Every PID that can be selected: PID.Empty, the standard PIDs and the custom PIDs of the
@@ -38,7 +41,41 @@ namespace CarScannerXamarinForms.ViewModels
                 return JsonConvert.DeserializeObject<List<PID>>(reader.ReadToEnd());
         }
 
+        public LiveDataPIDModel()
+        {
+            lock (Models)
+                Models.Add(new System.WeakReference<LiveDataPIDModel>(this));
+        }
+
+        /// <summary>
+        /// Marks each model's selected PID hidden while the trial is over: the ads product is not
+        /// purchased and there were more than 15 good connections.
+        /// </summary>
+        public static void SetShouldHideForSelectedPids()
+        {
+            bool trialIsOver = !SharedSettings.Current.AdsProductPurchased && SharedSettings.Current.FreePeriodGoodConnections > 15;
+            lock (Models)
+            {
+                foreach (var reference in Models)
+                {
+                    if (reference.TryGetTarget(out var model))
+                        model.ShouldHide = trialIsOver && model.SelectedPID != PID.Empty;
+                }
+            }
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
+
+        bool _ShouldHide;
+        public bool ShouldHide
+        {
+            get { return _ShouldHide; }
+            private set
+            {
+                _ShouldHide = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ShouldHide)));
+            }
+        }
 
         IPID _SelectedPID = PID.Empty;
         public IPID SelectedPID

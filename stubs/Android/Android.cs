@@ -312,6 +312,15 @@ namespace Android.App
 
 namespace Java.Lang
 {
+    public class Class
+    {
+        Class(string name) { Name = name; }
+
+        public string Name { get; }
+
+        public static Class FromType(Type type) => new Class(type.FullName);
+    }
+
     public static class JavaSystem
     {
         public static void Exit(int status) => System.Environment.Exit(status);
