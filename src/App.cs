@@ -13,7 +13,8 @@ namespace CarScannerXamarinForms
         public App()
         {
             Instance = this;
-            MainPage = new NavigationPage(new SimpleMainPage());
+            // The welcome wizard shows until the first connection was attempted.
+            MainPage = new NavigationPage(SharedSettings.Current.FirstConnectionAttempted ? (Page)new SimpleMainPage() : new WelcomePage1());
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CarScannerXamarinForms;
 using CarScannerXamarinForms.Settings;
-using FFImageLoading.Forms;
 
 namespace CarScannerXamarinForms {
     public partial class WelcomePage1 : global::Xamarin.Forms.ContentPage

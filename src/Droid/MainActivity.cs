@@ -34,6 +34,7 @@ namespace CarScannerXamarinForms.Droid
 
             Forms.Init(this, savedInstanceState);
             DependencyService.Register<IPlatformCommonService, PlatformCommonServiceImplementationDroid>();
+            DependencyService.Register<IStatusBar, StatusBarImplementation>();
             LoadApplication(new App());
         }
 

@@ -46,6 +46,48 @@ namespace CarScannerXamarinForms.Settings
         bool _FirstConnectionAttempted;
         public bool FirstConnectionAttempted { get => _FirstConnectionAttempted; set => Set(ref _FirstConnectionAttempted, value); }
 
+        string _BluetoothDeviceName = "";
+        public string BluetoothDeviceName { get => _BluetoothDeviceName; set => Set(ref _BluetoothDeviceName, value); }
+
+        string _BluetoothDeviceAddress = "";
+        public string BluetoothDeviceAddress { get => _BluetoothDeviceAddress; set => Set(ref _BluetoothDeviceAddress, value); }
+
+        bool _DarkTheme;
+        public bool DarkTheme { get => _DarkTheme; set => Set(ref _DarkTheme, value); }
+
+        /// <summary>
+        /// 0 dark, 1 light, 2 classic.
+        /// </summary>
+        int _DashboardTheme;
+        public int DashboardTheme { get => _DashboardTheme; set => Set(ref _DashboardTheme, value); }
+
+        decimal _FuelPriceForLitre;
+        public decimal FuelPriceForLitre { get => _FuelPriceForLitre; set => Set(ref _FuelPriceForLitre, value); }
+
+        bool _UseLitersForVolume = true;
+        public bool UseLitersForVolume { get => _UseLitersForVolume; set => Set(ref _UseLitersForVolume, value); }
+
+        /// <summary>
+        /// US gallons, else imperial gallons, where volumes are not in litres.
+        /// </summary>
+        bool _UseUSGallon = true;
+        public bool UseUSGallon { get => _UseUSGallon; set => Set(ref _UseUSGallon, value); }
+
+        /// <summary>
+        /// The mass of air for one mass of fuel burnt, 14.7 for petrol.
+        /// </summary>
+        double _FuelAFRatio = 14.7;
+        public double FuelAFRatio { get => _FuelAFRatio; set => Set(ref _FuelAFRatio, value); }
+
+        /// <summary>
+        /// In kilograms per litre, 0.745 for petrol.
+        /// </summary>
+        double _FuelDensity = 0.745;
+        public double FuelDensity { get => _FuelDensity; set => Set(ref _FuelDensity, value); }
+
+        bool _AlwaysRecordFuel;
+        public bool AlwaysRecordFuel { get => _AlwaysRecordFuel; set => Set(ref _AlwaysRecordFuel, value); }
+
         PIDSortingModes _PIDSortingMode;
         public PIDSortingModes PIDSortingMode { get => _PIDSortingMode; set => Set(ref _PIDSortingMode, value); }
 

@@ -17,6 +17,11 @@ namespace CarScannerXamarinForms.ViewModels
 
     public class CustomPIDViewModel
     {
+        /// <summary>
+        /// Profile files in the app's folder end with it.
+        /// </summary>
+        public const string ProfileExtension = ".profile";
+
         public static CustomPIDProfile CurrentProfile { get; private set; } = Read(SharedSettings.Current.CustomPIDProfile);
 
         /// <summary>

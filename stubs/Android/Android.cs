@@ -213,9 +213,14 @@ namespace Android.Views
         }
     }
 
+    /// <summary>Nothing is drawn here: there is no status bar to show or hide.</summary>
     public class Window
     {
         public View DecorView { get; } = new View();
+
+        public void ClearFlags(WindowManagerFlags flags)
+        {
+        }
     }
 }
 

@@ -1,8 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android, the renderer half of Xamarin.Forms that needs
 // Android: Forms.Init and FormsAppCompatActivity.LoadApplication. It draws nothing. It makes each
-// shown or pushed page live (IsPlatformEnabled, Appearing, Disappearing) and answers alerts at the
-// console: each alert is printed; a two-button alert reads its answer (y/n) from standard input, and
-// at the end of input takes the cancel button.
+// shown or pushed page live (IsPlatformEnabled, layout on a 360 x 640 screen, Appearing,
+// Disappearing) and answers alerts at the console: each alert is printed; a two-button alert reads
+// its answer (y/n) from standard input, and at the end of input takes the cancel button.
 using System;
 using System.IO;
 using System.Linq;
@@ -23,6 +23,8 @@ namespace Xamarin.Forms
         public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
         {
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
+            Device.Info = new Platform.Android.AndroidDeviceInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, Platform.Android.SystemResourcesProvider>();
             MessagingCenter.Unsubscribe<Page, AlertArguments>(alertSubscriber, Page.AlertSignalName);
             MessagingCenter.Subscribe<Page, AlertArguments>(alertSubscriber, Page.AlertSignalName, (page, args) =>
@@ -46,6 +48,8 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
+        static readonly Rectangle Screen = new Rectangle(Point.Zero, AndroidDeviceInfo.Screen);
+
         Application application;
 
         protected void LoadApplication(Application application)
@@ -82,13 +86,38 @@ namespace Xamarin.Forms.Platform.Android
             page.SendAppearing();
         }
 
-        static void Enable(Page page) => ((IVisualElementController)page).IsPlatformEnabled = true;
+        /// <summary>Makes the page and its views live and lays it out on the screen, as their renderers would.</summary>
+        static void Enable(Page page)
+        {
+            EnableTree(page);
+            page.Layout(Screen);
+        }
+
+        static void EnableTree(Element element)
+        {
+            if (element is VisualElement visualElement)
+                ((IVisualElementController)visualElement).IsPlatformEnabled = true;
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                EnableTree(child);
+        }
 
         Page CurrentPage => (application?.MainPage as NavigationPage)?.CurrentPage ?? application?.MainPage;
 
         protected override void OnPause() => CurrentPage?.SendDisappearing();
 
         protected override void OnResume() => CurrentPage?.SendAppearing();
+    }
+
+    /// <summary>The stand-in device: a phone whose screen is 360 x 640 device-independent units, one pixel each.</summary>
+    class AndroidDeviceInfo : DeviceInfo
+    {
+        internal static readonly Size Screen = new Size(360, 640);
+
+        public override Size PixelScreenSize => Screen;
+
+        public override Size ScaledScreenSize => Screen;
+
+        public override double ScalingFactor => 1;
     }
 
     class SystemResourcesProvider : ISystemResourcesProvider

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using CarScannerXamarinForms;
 using CarScannerXamarinForms.Droid;
@@ -23,7 +24,8 @@ namespace CarScannerXamarinForms.Tests
         static readonly StringWriter output = new StringWriter();
         static readonly TextWriter syncOutput = TextWriter.Synchronized(output);
 
-        static AppHost()
+        [ModuleInitializer]
+        internal static void SetUp()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "app"));
             Environment.SetEnvironmentVariable("ANDROID_EXTERNAL_STORAGE", ExternalStorage);

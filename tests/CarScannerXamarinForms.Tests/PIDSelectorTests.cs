@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -28,10 +29,11 @@ namespace CarScannerXamarinForms.Tests
             AppHost.WaitUntil(() => shown.Count() == expectedCount);
         }
 
-        static T Open<T>(T page, object bindingContext) where T : Page
+        static T Open<T>(Func<T> create, object bindingContext) where T : Page
         {
             AppHost.Start();
             CustomPIDViewModel.LoadProfile("");
+            var page = create();
             page.BindingContext = bindingContext;
             AppHost.Navigation.PushAsync(page);
             return page;
@@ -41,7 +43,7 @@ namespace CarScannerXamarinForms.Tests
         public void PIDSelectorPageSearchesSelectsAndShowsTheAnnotation()
         {
             var model = new LiveDataPIDModel();
-            var page = Open(new PIDSelectorPage(), model);
+            var page = Open(() => new PIDSelectorPage(), model);
             Assert.Equal(LiveDataPIDModel._PIDCollection.Count, page.FilteredPids.Count);
 
             Search(page, "COOLANT temp", 1);
@@ -62,7 +64,7 @@ namespace CarScannerXamarinForms.Tests
         public void DashboardSelectorSetsUpTheTileAndQueuesItsRequest()
         {
             var item = new DashboardItem();
-            var page = Open(new PIDSelectorForDashboardItemPage(false), item);
+            var page = Open(() => new PIDSelectorForDashboardItemPage(false), item);
 
             Search(page, "speed", 2);
             Assert.Equal(new[] { "RPM", "Speed" }, page.FilteredPids.Select(x => x.ShortName).OrderBy(x => x));
@@ -78,7 +80,7 @@ namespace CarScannerXamarinForms.Tests
         public void PIDSelectorPageSortStopsAtId()
         {
             SharedSettings.Current.PIDSortingMode = Modes.None;
-            var page = Open(new PIDSelectorPage(), new LiveDataPIDModel());
+            var page = Open(() => new PIDSelectorPage(), new LiveDataPIDModel());
             var modes = new List<Modes>();
             for (int i = 0; i < 4; i++)
             {
@@ -96,7 +98,7 @@ namespace CarScannerXamarinForms.Tests
         public void DashboardSelectorSortCyclesFromIdAndLeavesNone()
         {
             SharedSettings.Current.PIDSortingMode = Modes.None;
-            var page = Open(new PIDSelectorForDashboardItemPage(false), new DashboardItem());
+            var page = Open(() => new PIDSelectorForDashboardItemPage(false), new DashboardItem());
             TitleButton(page, sort: true).SendClicked();
             Assert.Equal(Modes.None, SharedSettings.Current.PIDSortingMode);
 
@@ -136,7 +138,7 @@ namespace CarScannerXamarinForms.Tests
         public void CancelAndBackRestoreTheSelectionTheyOpenedWith()
         {
             var model = new LiveDataPIDModel { SelectedPID = Standard("RPM") };
-            var page = Open(new PIDSelectorPage(), model);
+            var page = Open(() => new PIDSelectorPage(), model);
             model.SelectedPID = Standard("Speed");
             Assert.True(page.SendBackButtonPressed());
             Assert.Same(Standard("RPM"), model.SelectedPID);

@@ -105,6 +105,7 @@ namespace CarScannerXamarinForms.Tests
         [Fact]
         public void MainPageBuyButtonShowsUntilTheAdsProductIsPurchased()
         {
+            SharedSettings.Current.FirstConnectionAttempted = true;
             StartWithEmptyStore();
             var main = SimpleMainPage.Instance;
             var buy = AppHost.Find<Button>(main, "btnBuy");

@@ -11,10 +11,14 @@ namespace CarScannerXamarinForms.Tests
     public class StartAndFilePagesTests
     {
         [Fact]
-        public void StartShowsTheFirstPage()
+        public void StartShowsTheWizardUntilTheFirstConnectionWasAttempted()
         {
+            SharedSettings.Current.FirstConnectionAttempted = false;
             AppHost.Start();
+            Assert.IsType<WelcomePage1>(App.GetCurrentPage());
 
+            SharedSettings.Current.FirstConnectionAttempted = true;
+            AppHost.Start();
             Assert.IsType<SimpleMainPage>(App.GetCurrentPage());
         }
 

@@ -1,0 +1,7 @@
+namespace CarScannerXamarinForms
+{
+    public interface IStatusBar
+    {
+        void ShowStatusBar();
+    }
+}
