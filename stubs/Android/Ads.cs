@@ -75,15 +75,6 @@ namespace Android.Gms.Ads
 
     public class LoadAdError
     {
-        public LoadAdError(int code, string message)
-        {
-            Code = code;
-            Message = message;
-        }
-
-        public int Code { get; }
-
-        public string Message { get; }
     }
 
     public abstract class AdListener

@@ -8,4 +8,4 @@ var activity = new MainActivity();
 activity.PerformCreate(null);
 
 var page = App.GetCurrentPage();
-Console.WriteLine($"Showing {page.GetType().Name}: {page.Title}");
+Console.WriteLine($"Showing {page.GetType().Name}");

@@ -137,7 +137,7 @@ namespace CarScannerXamarinForms.Tests
             var listener = new MyAdListener(banner);
             listener.OnAdLoaded();
             Assert.True(banner.AdsLoaded);
-            listener.OnAdFailedToLoad(new LoadAdError(3, "No fill"));
+            listener.OnAdFailedToLoad(new LoadAdError());
             Assert.False(banner.AdsLoaded);
         }
     }
