@@ -33,9 +33,6 @@ namespace Plugin.InAppBilling
 
     public class InAppBillingPurchaseException : Exception
     {
-        public InAppBillingPurchaseException(string message) : base(message)
-        {
-        }
     }
 
     /// <summary>What the store holds; only a test's own call adds to it.</summary>

@@ -118,13 +118,12 @@ namespace Java.Util
 {
     public class UUID
     {
-        readonly Guid value;
-
-        UUID(Guid value) { this.value = value; }
-
-        public static UUID FromString(string text) => new UUID(Guid.Parse(text));
-
-        public override string ToString() => value.ToString();
+        /// <summary>Throws for a text that is no UUID, as Java does.</summary>
+        public static UUID FromString(string text)
+        {
+            Guid.Parse(text);
+            return new UUID();
+        }
     }
 }
 
