@@ -88,7 +88,7 @@ namespace CarScannerXamarinForms.Droid.PlatformAdapters
             {
                 try
                 {
-                    var context = Android.App.Application.Context;
+                    var context = AndroidHelper.GetContext();
                     var inputMethodManager = context.GetSystemService(Context.InputMethodService) as
                         Android.Views.InputMethods.InputMethodManager;
                     if (inputMethodManager != null && context is Android.App.Activity)
