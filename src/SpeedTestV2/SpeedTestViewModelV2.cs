@@ -176,7 +176,7 @@ namespace CarScannerXamarinForms.SpeedTestV2
             Speed = value.ToString("0.##", CultureInfo.InvariantCulture);
             foreach (ISpeedTestV2 test in TestCollection)
             {
-                test.SpeedChanged(_SpeedPID.Value);
+                test.SpeedChanged(value);
             }
         }
 
