@@ -145,6 +145,8 @@ namespace CarScannerXamarinForms.Settings
                 }
                 else
                 {
+                    // The settings prompt is shown here, so InitAsync does not show it again.
+                    PermissionRequested = false;
                     await RequestPermissionUsingSettings();
                 }
             }
@@ -176,7 +178,16 @@ namespace CarScannerXamarinForms.Settings
             var file = (e.Item as FileSystemElement);
             if (file.ElementType == FileSystemElementType.Folder)
             {
-                LoadFolder(file.Path);
+                try
+                {
+                    LoadFolder(file.Path);
+                }
+                catch (Exception ex)
+                {
+                    // A folder that cannot be read: the one shown before is listed again.
+                    LoadFolder(CURRENT_PATH);
+                    await DisplayAlert(file.Name, ex.Message, "OK");
+                }
             }
         }
 
@@ -211,11 +222,12 @@ namespace CarScannerXamarinForms.Settings
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The error is shown instead of the confirmation, and the page stays open.
+                await App.GetCurrentPage().DisplayAlert(Translate.GetString("droid_FileNotSaved"), ex.Message, "OK");
+                return;
             }
-            // This confirmation is shown after the try block, so the path appears even if the copy
-            // threw.
             await App.GetCurrentPage().DisplayAlert(Translate.GetString("droid_FileSavedTo"), dest_path, "OK");
             // Runs last, so the page closes only after the user dismisses the alert.
             callback();

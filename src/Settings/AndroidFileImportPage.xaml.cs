@@ -95,8 +95,8 @@ namespace CarScannerXamarinForms.Settings
             var fas = GetFilesAndSubfolders(path);
             
             // CURRENT_PATH is updated only after the listing succeeds. If the folder cannot be
-            // read, the exception leaves it at the previous folder, although the list has already
-            // been cleared.
+            // read, the exception leaves it at the previous folder, which the tap handler lists
+            // again.
             CURRENT_PATH = path;
 
             foreach (var fileInfo in fas)
@@ -170,6 +170,8 @@ namespace CarScannerXamarinForms.Settings
             }
             else
             {
+                // The settings prompt is shown here, so InitAsync does not show it again.
+                PermissionRequested = false;
                 bool setPermissions = await DisplayAlert(Translate.GetString("droid_FileSystemAccessTitle"), Translate.GetString("droid_FileSystemAccessText"), Translate.GetString("ios_Yes"), Translate.GetString("ios_No"));
                 if (setPermissions)
                 {
@@ -192,7 +194,16 @@ namespace CarScannerXamarinForms.Settings
             // null check.
             if (fi.ElementType == FileSystemElementType.Folder)
             {
-                LoadFolder(fi.Path);
+                try
+                {
+                    LoadFolder(fi.Path);
+                }
+                catch (Exception ex)
+                {
+                    // A folder that cannot be read: the one shown before is listed again.
+                    LoadFolder(CURRENT_PATH);
+                    await DisplayAlert(fi.Name, ex.Message, "OK");
+                }
             }
             else
             {

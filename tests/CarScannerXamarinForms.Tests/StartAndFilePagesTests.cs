@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using CarScannerXamarinForms.Common;
 using CarScannerXamarinForms.Settings;
 using Xamarin.Forms;
@@ -82,6 +83,51 @@ namespace CarScannerXamarinForms.Tests
             AppHost.WaitUntil(() => !AppHost.Navigation.NavigationStack.Contains(page));
             Assert.Empty(page.FileList);
             Assert.DoesNotContain("[Android] Allow", AppHost.Output);
+        }
+
+        [Fact]
+        public void AFolderThatCannotBeReadOrAFailedCopyIsShownAndThePageStays()
+        {
+            Directory.CreateDirectory(Path.Combine(AppHost.ExternalStorage, "Kept"));
+            string gone = Path.Combine(AppHost.ExternalStorage, "Gone");
+            AppHost.Start("y", "y");
+            var export = new AndroidFileExportPage(AndroidFileExportPage.DroidSaveFile, FileSystemHelper.GetLocalFilePath("missing.csv"));
+            var import = new AndroidFileImportPage(".profile", (path, close) => close());
+            foreach (ContentPage page in new ContentPage[] { export, import })
+            {
+                Directory.CreateDirectory(gone);
+                AppHost.Navigation.PushAsync(page);
+                var files = page == export ? export.FileList : import.FileList;
+                AppHost.WaitUntil(() => files.Any(x => x.Name == "Gone"));
+                Directory.Delete(gone);
+                AppHost.Find<ListView>(page, "lv").NotifyRowTapped(files.IndexOf(files.First(x => x.Name == "Gone")), null);
+                Assert.Contains(files, x => x.Name == "Kept");
+            }
+            Assert.Equal(export.ROOT_PATH, export.CURRENT_FOLDER);
+
+            AppHost.Navigation.PopAsync();
+            AppHost.Find<Button>(export, "btnOK").SendClicked();
+            Thread.Sleep(200);
+            Assert.Contains(Translate.GetString("droid_FileNotSaved"), AppHost.Output);
+            Assert.DoesNotContain(Translate.GetString("droid_FileSavedTo"), AppHost.Output);
+            Assert.Contains(export, AppHost.Navigation.NavigationStack);
+        }
+
+        [Fact]
+        public void AccessRefusedForGoodOffersTheSettingsOnce()
+        {
+            foreach (Func<ContentPage> create in new Func<ContentPage>[] {
+                () => new AndroidFileExportPage(AndroidFileExportPage.DroidSaveFile, "unused"),
+                () => new AndroidFileImportPage(".profile", (path, close) => close()) })
+            {
+                // Asked and refused, asked and refused for good, the settings declined, then taken.
+                AppHost.Start("y", "n", "y", "n", "n", "y", "y");
+                var page = create();
+                AppHost.Navigation.PushAsync(page);
+                AppHost.WaitUntil(() => !AppHost.Navigation.NavigationStack.Contains(page));
+                Thread.Sleep(300);
+                Assert.Single(AppHost.Output.Split("APPLICATION_DETAILS_SETTINGS").Skip(1));
+            }
         }
     }
 }
