@@ -47,11 +47,12 @@ namespace CarScannerXamarinForms
 
     private void btnSort_Clicked(object sender, EventArgs e)
     {
-      // Cycles Id, NameAsc, NameDesc, back to Id; any other mode is left unchanged, and Sort
-      // treats it as Id.
+      // Cycles Id, NameAsc, NameDesc, back to Id; any other mode (None, which Sort treats as Id)
+      // goes on to NameAsc.
       if (SharedSettings.Current.PIDSortingMode == SharedSettings.PIDSortingModes.Id) SharedSettings.Current.PIDSortingMode = SharedSettings.PIDSortingModes.NameAsc;
       else if (SharedSettings.Current.PIDSortingMode == SharedSettings.PIDSortingModes.NameAsc) SharedSettings.Current.PIDSortingMode = SharedSettings.PIDSortingModes.NameDesc;
       else if (SharedSettings.Current.PIDSortingMode == SharedSettings.PIDSortingModes.NameDesc) SharedSettings.Current.PIDSortingMode = SharedSettings.PIDSortingModes.Id;
+      else SharedSettings.Current.PIDSortingMode = SharedSettings.PIDSortingModes.NameAsc;
       UpdateFilter();
     }
 
@@ -73,7 +74,7 @@ namespace CarScannerXamarinForms
     {
       if (string.IsNullOrEmpty(Filter))
       {
-        var newLst = Sort(LiveDataPIDModel._PIDCollection);
+        var newLst = Sort(LiveDataPIDModel._PIDCollection.Where(x => x != null));
         if (SearchForActionPids) newLst = newLst.Where(x => (x != null) && (x == PID.Empty || x is CustomPID && ((x as CustomPID).IsAction)));
         else newLst = newLst.Where(x => x != null && (!(x is CustomPID) || !(x as CustomPID).IsAction));
         FilteredPids.Reset(newLst);
@@ -82,9 +83,9 @@ namespace CarScannerXamarinForms
       {
         var SearchText = Filter.Trim();
 
-        IEnumerable<PID> ToSearch = LiveDataPIDModel._PIDCollection;
+        IEnumerable<PID> ToSearch = LiveDataPIDModel._PIDCollection.Where(x => x != null);
         // Action mode keeps PID.Empty plus custom action PIDs; sensor mode keeps everything except
-        // custom action PIDs. The empty-filter branch applies the same rule but also drops null
+        // custom action PIDs. The empty-filter branch applies the same rule, and both drop null
         // entries.
         if (SearchForActionPids) ToSearch = ToSearch.Where(x => x == PID.Empty || x is CustomPID && ((x as CustomPID).IsAction));
         else ToSearch = ToSearch.Where(x => !(x is CustomPID) || !(x as CustomPID).IsAction);

@@ -56,11 +56,11 @@ namespace CarScannerXamarinForms
 
 		private void btnSort_Clicked(object sender, EventArgs e)
 		{
-			// Cycles None → NameAsc → NameDesc → Id; once at Id it stays there, since Id has no
-			// branch.
+			// Cycles None → NameAsc → NameDesc → Id, and from Id back to NameAsc.
 			if (SharedSettings.Current.PIDSortingMode == SharedSettings.PIDSortingModes.None) SharedSettings.Current.PIDSortingMode = SharedSettings.PIDSortingModes.NameAsc;
 			else if (SharedSettings.Current.PIDSortingMode == SharedSettings.PIDSortingModes.NameAsc) SharedSettings.Current.PIDSortingMode = SharedSettings.PIDSortingModes.NameDesc;
 			else if (SharedSettings.Current.PIDSortingMode == SharedSettings.PIDSortingModes.NameDesc) SharedSettings.Current.PIDSortingMode = SharedSettings.PIDSortingModes.Id;
+			else SharedSettings.Current.PIDSortingMode = SharedSettings.PIDSortingModes.NameAsc;
 
 			UpdateFilter();
 		}
@@ -93,7 +93,7 @@ namespace CarScannerXamarinForms
 			else
 			{
 				string filter = Filter.Trim();
-				IEnumerable<PID> filterdPIDs = LiveDataPIDModel._PIDCollection;
+				IEnumerable<PID> filterdPIDs = LiveDataPIDModel._PIDCollection.Where(x => x != null);
 				if (!string.IsNullOrEmpty(filter))
 				{
 					var splittedFilter = filter.Split(' ');

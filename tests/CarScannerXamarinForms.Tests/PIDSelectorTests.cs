@@ -77,7 +77,7 @@ namespace CarScannerXamarinForms.Tests
         }
 
         [Fact]
-        public void PIDSelectorPageSortStopsAtId()
+        public void PIDSelectorPageSortCycles()
         {
             SharedSettings.Current.PIDSortingMode = Modes.None;
             var page = Open(() => new PIDSelectorPage(), new LiveDataPIDModel());
@@ -88,19 +88,20 @@ namespace CarScannerXamarinForms.Tests
                 modes.Add(SharedSettings.Current.PIDSortingMode);
                 if (i == 0)
                     Assert.Equal(page.FilteredPids.Select(x => x.Name).OrderBy(x => x), page.FilteredPids.Select(x => x.Name));
+                if (i == 2)
+                    Assert.Equal(page.FilteredPids.Select(x => x.Id).OrderBy(x => x), page.FilteredPids.Select(x => x.Id));
             }
 
-            Assert.Equal(new[] { Modes.NameAsc, Modes.NameDesc, Modes.Id, Modes.Id }, modes);
-            Assert.Equal(page.FilteredPids.Select(x => x.Id).OrderBy(x => x), page.FilteredPids.Select(x => x.Id));
+            Assert.Equal(new[] { Modes.NameAsc, Modes.NameDesc, Modes.Id, Modes.NameAsc }, modes);
         }
 
         [Fact]
-        public void DashboardSelectorSortCyclesFromIdAndLeavesNone()
+        public void DashboardSelectorSortCyclesFromNoneAndId()
         {
             SharedSettings.Current.PIDSortingMode = Modes.None;
             var page = Open(() => new PIDSelectorForDashboardItemPage(false), new DashboardItem());
             TitleButton(page, sort: true).SendClicked();
-            Assert.Equal(Modes.None, SharedSettings.Current.PIDSortingMode);
+            Assert.Equal(Modes.NameAsc, SharedSettings.Current.PIDSortingMode);
 
             SharedSettings.Current.PIDSortingMode = Modes.Id;
             var modes = new List<Modes>();
