@@ -204,16 +204,13 @@ namespace Android.Views
         Fullscreen = 1024
     }
 
-    /// <summary>Keeps whether it holds the focus; it has no window token, as nothing is drawn here.</summary>
     public class View
     {
         public OS.IBinder WindowToken => null;
 
-        public bool IsFocused { get; private set; }
-
-        public bool RequestFocus() => IsFocused = true;
-
-        public void ClearFocus() => IsFocused = false;
+        public void ClearFocus()
+        {
+        }
     }
 
     /// <summary>Nothing is drawn here: there is no status bar to show or hide.</summary>

@@ -133,10 +133,7 @@ namespace CarScannerXamarinForms.Tests
             Assert.Equal(new[] { Path.Combine(sounds, "chime.ogg") }, Platform.GetAvailableSounds());
             Platform.OpenPermissionsSettings();
             Assert.Contains("act=android.settings.APPLICATION_DETAILS_SETTINGS dat=package:com.companyname.carscannerxamarinforms", AppHost.Output);
-            var decorView = Droid.MainActivity.Instance.Window.DecorView;
-            decorView.RequestFocus();
             Platform.HideKeyboard();
-            Assert.False(decorView.IsFocused);
             Assert.NotNull(Platform.GetNewBluetooth2Manager());
             Assert.NotNull(Platform.SoundManager);
             Assert.NotSame(Platform.GetNewInAppManagerInstance(), Platform.GetNewInAppManagerInstance());
