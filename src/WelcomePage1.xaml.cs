@@ -72,7 +72,7 @@ namespace CarScannerXamarinForms
 		private void btnDisagree_Clicked(object sender, EventArgs e)
 		{
 
-			((Android.App.Activity)Droid.MainActivity.Instance).FinishAndRemoveTask();
+			Droid.MainActivity.Instance.FinishAndRemoveTask();
 			Java.Lang.JavaSystem.Exit(0);
 		}
 

@@ -9,7 +9,7 @@ namespace CarScannerXamarinForms.Droid
         /// </summary>
         public static Context GetContext()
         {
-            return (Context)MainActivity.Instance ?? Android.App.Application.Context;
+            return MainActivity.Instance ?? Android.App.Application.Context;
         }
     }
 }

@@ -143,7 +143,7 @@ namespace CarScannerXamarinForms.Droid.PlatformAdapters
 
         public void QuitApp()
         {
-            ((Activity)MainActivity.Instance).FinishAndRemoveTask();
+            MainActivity.Instance.FinishAndRemoveTask();
             Java.Lang.JavaSystem.Exit(0);
         }
 
