@@ -143,10 +143,8 @@ namespace CarScannerXamarinForms
     private void Page_BindingContextChanged(object sender, EventArgs e)
     {
       // Selection only is set here; scrolling to it waits for Appearing, when the list can scroll.
-      var shellItem = (BindingContext as DashboardItem); //hier ist noch keine ScrollPosition gesetzt. Das muss im Handle_appearing passieren.
-      var PID_Id = shellItem.PID_Id;
-      var pidd = LiveDataPIDModel._PIDCollection.FirstOrDefault(x => x.Id == PID_Id);
-      lvPids.SelectedItem = pidd;
+      var dashboardItem = BindingContext as DashboardItem; //hier ist noch keine ScrollPosition gesetzt. Das muss im Handle_appearing passieren.
+      lvPids.SelectedItem = LiveDataPIDModel._PIDCollection.FirstOrDefault(x => x.Id == dashboardItem.PID_Id);
     }
 
     //Auswählvorgang
@@ -154,20 +152,20 @@ namespace CarScannerXamarinForms
     {
       // Disabled until navigation returns, so a second tap cannot queue the requests twice.
       IsEnabled = false;
-      var DashboardItem = (this.BindingContext as CarScannerXamarinForms.Dashboard.DashboardItem);
-      var pid = (e.ItemData as CarScannerXamarinForms.OBD2.PIDS.PID);
+      var dashboardItem = BindingContext as DashboardItem;
+      var pid = e.ItemData as PID;
       // Min, max and short name are copied from the PID before Start, so the tile starts with the
       // new range and label.
-      DashboardItem.PID_Id = pid.Id;
-      DashboardItem.Minimum = pid.Minimum;
-      DashboardItem.Maximum = pid.Maximum;
-      DashboardItem.CustomName = pid.ShortName;
-      DashboardItem.Start();
+      dashboardItem.PID_Id = pid.Id;
+      dashboardItem.Minimum = pid.Minimum;
+      dashboardItem.Maximum = pid.Maximum;
+      dashboardItem.CustomName = pid.ShortName;
+      dashboardItem.Start();
 
       // The model fills this list with the requests it needs; each one is handed to the adapter
       // queue.
       var Requests = new List<OBDRequest>();
-      DashboardItem.Model.GetRequests(Requests);
+      dashboardItem.Model.GetRequests(Requests);
       foreach (var request in Requests)
       {
         App.OBDReader.AddRequestToQueue(request);
@@ -194,9 +192,8 @@ namespace CarScannerXamarinForms
 
     private async void Info_Clicked(object sender, EventArgs e)
     {
-      var header = (sender as Button).BindingContext as PID;
-      string text = header.GetAnnotation();
-      await DisplayAlert(header.Name, text, "OK");
+      var pid = (sender as Button).BindingContext as PID;
+      await DisplayAlert(pid.Name, pid.GetAnnotation(), "OK");
     }
   }
 }

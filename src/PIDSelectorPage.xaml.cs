@@ -200,8 +200,7 @@ namespace CarScannerXamarinForms
 		private async void Info_Clicked(object sender, EventArgs e)
 		{
 			PID item = (sender as Button).BindingContext as PID;
-			var annotation = item.GetAnnotation();
-			await DisplayAlert(item.Name, annotation, "OK");
+			await DisplayAlert(item.Name, item.GetAnnotation(), "OK");
 		}
 	}
 }
