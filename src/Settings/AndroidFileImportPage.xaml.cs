@@ -92,15 +92,15 @@ namespace CarScannerXamarinForms.Settings
         void LoadFolder(string path)
         {
             FileList.Clear();
-            var fas = GetFilesAndSubfolders(path);
+            var elements = GetFilesAndSubfolders(path);
             
             // CURRENT_PATH is updated only after the listing succeeds. If the folder cannot be
             // read, the exception leaves it at the previous folder, which the tap handler lists
             // again.
             CURRENT_PATH = path;
 
-            foreach (var fileInfo in fas)
-                FileList.Add(fileInfo);
+            foreach (var element in elements)
+                FileList.Add(element);
         }
 
         List<FileSystemElement> GetFilesAndSubfolders(string path)
@@ -135,8 +135,7 @@ namespace CarScannerXamarinForms.Settings
                 if (!fileExt.EndsWith(EXT))
                     continue;
 
-                FileSystemElement newItem = new FileSystemElement(file, FileSystemElementType.File, false);
-                ret.Add(newItem);
+                ret.Add(new FileSystemElement(file, FileSystemElementType.File, false));
             }
 
             return ret;
@@ -189,30 +188,27 @@ namespace CarScannerXamarinForms.Settings
 
         async void lv_ItemTapped(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)
         {
-            FileSystemElement fi = e.Item as FileSystemElement;
-            // This assumes every tapped item is a FileSystemElement, since fi is used without a
-            // null check.
-            if (fi.ElementType == FileSystemElementType.Folder)
+            FileSystemElement element = e.Item as FileSystemElement;
+            // This assumes every tapped item is a FileSystemElement, since element is used without
+            // a null check.
+            if (element.ElementType == FileSystemElementType.Folder)
             {
                 try
                 {
-                    LoadFolder(fi.Path);
+                    LoadFolder(element.Path);
                 }
                 catch (Exception ex)
                 {
                     // A folder that cannot be read: the one shown before is listed again.
                     LoadFolder(CURRENT_PATH);
-                    await DisplayAlert(fi.Name, ex.Message, "OK");
+                    await DisplayAlert(element.Name, ex.Message, "OK");
                 }
             }
             else
             {
-                
-                string path = fi.Path;
-
                 // The caller receives the path and an action that pops this page, so the caller
                 // decides when the page closes.
-                Callback.Invoke(path, () => { Navigation.PopAsync(); });
+                Callback.Invoke(element.Path, () => { Navigation.PopAsync(); });
                 
             }
         }
