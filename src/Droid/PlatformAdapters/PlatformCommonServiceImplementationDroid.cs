@@ -15,13 +15,13 @@ namespace CarScannerXamarinForms.Droid.PlatformAdapters
             {
                 if (IsVersionEqualsOrHigher(33, 0))
                 {
-                    var act = Android.App.Application.Context;
-                    return act.PackageManager.GetPackageInfo(act.PackageName, (Android.Content.PM.PackageManager.PackageInfoFlags.Of(0))).VersionName;
+                    var context = Android.App.Application.Context;
+                    return context.PackageManager.GetPackageInfo(context.PackageName, (Android.Content.PM.PackageManager.PackageInfoFlags.Of(0))).VersionName;
                 }
                 else
                 {
-                    var act = Android.App.Application.Context;
-                    return act.PackageManager.GetPackageInfo(act.PackageName, 0).VersionName;
+                    var context = Android.App.Application.Context;
+                    return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
                 }
             }
         }
@@ -32,13 +32,13 @@ namespace CarScannerXamarinForms.Droid.PlatformAdapters
             {
                 if (IsVersionEqualsOrHigher(33,0))
                 {
-                    var act = Android.App.Application.Context;
-                    return act.PackageManager.GetPackageInfo(act.PackageName, (Android.Content.PM.PackageManager.PackageInfoFlags.Of(0))).VersionCode.ToString();
+                    var context = Android.App.Application.Context;
+                    return context.PackageManager.GetPackageInfo(context.PackageName, (Android.Content.PM.PackageManager.PackageInfoFlags.Of(0))).VersionCode.ToString();
                 }
                 else
                 {
-                    var act = Android.App.Application.Context;
-                    return act.PackageManager.GetPackageInfo(act.PackageName, 0).VersionCode.ToString();
+                    var context = Android.App.Application.Context;
+                    return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionCode.ToString();
                 }
             }
         }
