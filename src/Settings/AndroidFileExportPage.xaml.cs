@@ -175,18 +175,18 @@ namespace CarScannerXamarinForms.Settings
 
         async void lv_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var file = (e.Item as FileSystemElement);
-            if (file.ElementType == FileSystemElementType.Folder)
+            var element = e.Item as FileSystemElement;
+            if (element.ElementType == FileSystemElementType.Folder)
             {
                 try
                 {
-                    LoadFolder(file.Path);
+                    LoadFolder(element.Path);
                 }
                 catch (Exception ex)
                 {
                     // A folder that cannot be read: the one shown before is listed again.
                     LoadFolder(CURRENT_PATH);
-                    await DisplayAlert(file.Name, ex.Message, "OK");
+                    await DisplayAlert(element.Name, ex.Message, "OK");
                 }
             }
         }
